@@ -287,7 +287,7 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                         new KeyValuePair<Tables, IEnumerable<string>>(Tables.Orifices, orificeMuids),
                         new KeyValuePair<Tables, IEnumerable<string>>(Tables.Weirs, weirMuids),
                         new KeyValuePair<Tables, IEnumerable<string>>(Tables.CurbInlets, curbInletMuids),
-                        new KeyValuePair<Tables, IEnumerable<string>>(Tables.Valve, valveMuids)
+                        new KeyValuePair<Tables, IEnumerable<string>>(Tables.Valves, valveMuids)
                     };
             }
         }

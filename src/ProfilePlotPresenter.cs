@@ -16,7 +16,6 @@ using LANNOLOR.Amelia.ProjectNodeData.ProfilePlotCommon;
 using LANNOLOR.Amelia.SharedComponents;
 using LANNOLOR.Chart.ProfilePlot;
 using LANNOLOR.Chart.ProfilePlot.Interface;
-using LANNOLOR.Tracing;
 using GeoAPI.Geometries;
 using LANNOLOR.Amelia.ProjectLoaderPFS.Interface;
 using Microsoft.Practices.CompositeUI.EventBroker;

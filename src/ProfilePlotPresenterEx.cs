@@ -6,7 +6,7 @@ using System.Linq;
 using LANNOLOR.Amelia.ProjectNodeData.ProfilePlotCommon;
 using LANNOLOR.Chart.ProfilePlot.Interface;
 using LANNOLOR.Chart.TOC.Interface;
-using LANNOLOR.Tracing;
+using LANNOLOR.Amelia.DataModule.Services.DataSource;
 
 namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
 {
