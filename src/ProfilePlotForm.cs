@@ -311,7 +311,7 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                     // ids[0] is the old name and ids[1] the new one. Only the first modified row
                     // is used, and a Muid without ';' makes ids[1] throw IndexOutOfRangeException.
                     var ids = cmdInfos.ElementAt(0).Muid.Split(';');
-                    _presenter.RenamePathNode(ids[0], ids[1]);
+                    _presenter.RenamePathNode(ids[1], ids[0]);
                 }
                 return;
             }
@@ -356,7 +356,7 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
             if (cmdInfos.Any())
             {
                 var ids = cmdInfos.ElementAt(0).Muid.Split(';');
-                _presenter.RenamePathEdge(ids[0], ids[1]);
+                _presenter.RenamePathEdge(ids[1], ids[0]);
             }
         }
 

@@ -44,7 +44,7 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
 
         #region Private fields
         
-        private List<EdgeInShortestPath> _path;
+        private List<EdgeInShortestPath> _path = new List<EdgeInShortestPath>();
         private IMapViewAccessor _mapViewAccessor;
         #endregion
 

@@ -25,6 +25,7 @@ namespace ProfilePlotUI.Tests
         public static readonly string Results = Path.GetFullPath(Path.Combine(Samples, "results.txt"));
 
         private readonly Timer _dialogWatch = new Timer { Interval = 50 };
+        private string _database;
 
         public Host(params string[] flags) : this(flags, Network)
         {
@@ -32,6 +33,7 @@ namespace ProfilePlotUI.Tests
 
         public Host(IEnumerable<string> flags, string network)
         {
+            _database = network;
             Root = Program.CreateHost(network, flags, new[] { Results });
             Panel = Program.ShowPanel(Root);
             _dialogWatch.Tick += (s, e) => AnswerDialogs();
@@ -96,8 +98,8 @@ namespace ProfilePlotUI.Tests
         public void RenameInDatabase(string oldId, string newId)
         {
             string file = Path.GetTempFileName();
-            File.WriteAllText(file, File.ReadAllText(Network).Replace(">" + oldId + "<", ">" + newId + "<"));
-            Root.Services.Add<IDataTableContainer>(new DataTableContainer(file));
+            File.WriteAllText(file, File.ReadAllText(_database).Replace(">" + oldId + "<", ">" + newId + "<"));
+            Root.Services.Add<IDataTableContainer>(new DataTableContainer(_database = file));
         }
 
         private void AnswerDialogs()

@@ -6,7 +6,10 @@ using System.Windows.Forms;
 using CABDevExpress.SmartPartInfos;
 using DevExpress.XtraBars.Docking;
 using LANNOLOR.Amelia.Tools.ProfilePlotUI;
+using LANNOLOR.Amelia.ProjectNodeData.Interface;
 using LANNOLOR.Chart.ProfilePlot.Interface;
+using LANNOLOR.Chart.TOC.Interface;
+using Microsoft.Practices.CompositeUI.EventBroker;
 using Xunit;
 
 namespace ProfilePlotUI.Tests
@@ -95,6 +98,98 @@ namespace ProfilePlotUI.Tests
                 Assert.Equal(new[] { "", "N10", "N9", "N8", "N7", "N6", "N5", "N4", "N3", "N2", "N1", "N1" }, host.Column("BaseNodes", "ID"));
                 Assert.Equal("166", host.Column("BaseNodes", "Position")[10]);
             }
+        }
+
+        [Fact]
+        public void PickingInTheChartSelectsOnTheMap()
+        {
+            using (var host = new Host("N1", "N10"))
+            {
+                var listener = host.Root.SmartParts.AddNew<SelectionListener>("listener");
+                host.Click("New plot");
+
+                var grid = host.Grid("Valves");
+                grid.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells["ID"].Value == "V1").Selected = true;
+                Application.DoEvents();
+
+                Assert.Equal(new[] { "V1" }, host.Map.GetSelectedMuids("msm_Valve"));
+                Assert.Empty(host.Map.GetSelectedMuids("msm_Node"));
+                Assert.Equal(1, listener.Calls);
+            }
+        }
+
+        [Fact]
+        public void NewWindowAddsAPanelAndClosingItRemovesIt()
+        {
+            using (var host = new Host("N1", "N10"))
+            {
+                host.Click("New window");
+
+                var panels = Application.OpenForms.Cast<Form>().SelectMany(Host.Controls).OfType<ProfilePlotForm>().ToList();
+                Assert.Equal(2, panels.Count);
+                Assert.Equal(2, host.Root.SmartParts.Count);
+                var second = panels.Single(p => p != host.Panel);
+                Assert.Equal(new Size(850, 450), second.FindForm().Size);
+
+                second.FindForm().Close();
+                Application.DoEvents();
+
+                Assert.Equal(1, host.Root.SmartParts.Count);
+            }
+        }
+
+        [Fact]
+        public void AStoredAppearanceComesBackOnTheNextPanel()
+        {
+            try
+            {
+                using (var first = new Host("N1", "N10"))
+                {
+                    var appearance = first.Panel.ProfilePlotAppearance;
+                    appearance.ChartTitle.Text = "Trunk sewer";
+                    appearance.XAxisAppearance.Title.Text = "Station";
+                    appearance.YAxisAppearance.VisualRange.Max = 14;
+                    appearance.YAxisAppearance.NumericFormat = NumericFormat.Fixed;
+                    var ground = appearance.SeriesAppearances.First(s => s.Name == "Ground Level");
+                    ground.Color = Color.Brown;
+                    ground.PointStyle = PointStyle.Square;
+                    appearance.SeriesAppearances.First(s => s.Name == "Node Id").Annotations.Add(new LANNOLOR.Chart.ProfilePlot.Label { ItemType = ItemType.Node, Name = "N3", Text = "Overflow", Chainage = 90 });
+                    appearance.SeriesXAxisCommon.First(s => s.Name == "Chainage").Title = "Station";
+                    appearance.SeriesXAxisExtra.First(s => s.Name == "msm_Node MUID").Title = "Manhole";
+                    ProfilePlotPresenter.ProfilePlotInfoData = new Dictionary<string, IProjectData> { { "ProfilePlot_1", appearance.AsProfilePlotData() } };
+                }
+
+                using (var second = new Host("N1", "N10"))
+                {
+                    var appearance = second.Panel.ProfilePlotAppearance;
+                    Assert.Equal("Trunk sewer", appearance.ChartTitle.Text);
+                    Assert.Equal("Station", appearance.XAxisAppearance.Title.Text);
+                    Assert.Equal(14, appearance.YAxisAppearance.VisualRange.Max);
+                    Assert.Equal(NumericFormat.Fixed, appearance.YAxisAppearance.NumericFormat);
+                    var ground = appearance.SeriesAppearances.First(s => s.Name == "Ground Level");
+                    Assert.Equal(Color.Brown, ground.Color);
+                    Assert.Equal(PointStyle.Square, ground.PointStyle);
+                    var label = appearance.SeriesAppearances.First(s => s.Name == "Node Id").Annotations.Single();
+                    Assert.Equal(new object[] { ItemType.Node, "N3", "Overflow", 90.0 }, new object[] { label.ItemType, label.Name, label.Text, label.Chainage });
+                    Assert.Equal("Station", appearance.SeriesXAxisCommon.First(s => s.Name == "Chainage").Title);
+                    Assert.Equal("Manhole", appearance.SeriesXAxisExtra.First(s => s.Name == "msm_Node MUID").Title);
+                }
+            }
+            finally
+            {
+                ProfilePlotPresenter.ProfilePlotInfoData = null;
+            }
+        }
+    }
+
+    public class SelectionListener
+    {
+        public int Calls;
+
+        [EventSubscription("UpdateSelection", ThreadOption.UserInterface)]
+        public void OnUpdateSelection(object sender, EventArgs e)
+        {
+            Calls++;
         }
     }
 }
