@@ -14,10 +14,7 @@ namespace LANNOLOR.Chart.TOC.Interface
     public enum PointStyle
     {
         None,
-        Circle,
-        Square,
-        Triangle,
-        Cross
+        Square
     }
 }
 
@@ -46,28 +43,24 @@ namespace LANNOLOR.Chart.ProfilePlot.Interface
 
     public enum PlotMode
     {
-        XAxis,
         YAxis
     }
 
     public enum PlotType
     {
-        Line,
         Step
     }
 
     public enum NumericFormat
     {
         General,
-        Fixed,
-        Scientific
+        Fixed
     }
 
     public enum ItemType
     {
         Node,
-        Edge,
-        Free
+        Edge
     }
 
     /// <summary>A view that shows a profile plot.</summary>

@@ -238,7 +238,6 @@ namespace LANNOLOR.Chart.ProfilePlot
             ChartSubTitle = new TextAppearance();
             XAxisAppearance = new AxisAppearance { Title = { Visible = true, Text = "Chainage" } };
             YAxisAppearance = new AxisAppearance { Title = { Visible = true, Text = "Level" } };
-            Mode = PlotMode.YAxis;
             SeriesAppearances = new List<ISeriesAppearance>
             {
                 new NodeSeries { Name = "Ground Level", GroupName = "Ground Level", ColumnNames = { "GroundLevel" } },

@@ -153,13 +153,11 @@ namespace Microsoft.Practices.CompositeUI.EventBroker
 {
     public enum ThreadOption
     {
-        Publisher,
         UserInterface
     }
 
     public enum PublicationScope
     {
-        WorkItem,
         Global
     }
 

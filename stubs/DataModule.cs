@@ -483,8 +483,7 @@ namespace LANNOLOR.Amelia.DataModule.Interface.EventArgs
 {
     public enum DbViewOperation
     {
-        Select,
-        Zoom
+        Select
     }
 
     /// <summary>A view operation on the map, with the MUIDs it concerns per table.</summary>
@@ -503,9 +502,7 @@ namespace LANNOLOR.Amelia.DataModule.Interface.EventArgs
 
     public enum DbAction
     {
-        Inserted,
-        Modified,
-        Deleted
+        Modified
     }
 
     public class CommandResultInfo

@@ -29,12 +29,7 @@ namespace DevExpress.XtraBars.Docking
 {
     public enum DockingStyle
     {
-        Float,
-        Top,
-        Bottom,
-        Left,
-        Right,
-        Fill
+        Float
     }
 }
 

@@ -46,7 +46,6 @@ namespace LANNOLOR.Amelia.Infrastructure.Interface.Enum
     /// <summary>Why the host raised a project event such as MapInitialized.</summary>
     public enum InvokeReason
     {
-        ProjectOpened,
-        ProjectClosed
+        ProjectOpened
     }
 }

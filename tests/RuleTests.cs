@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.IO;
-using System.Linq;
 using System.Text;
 using LANNOLOR.Amelia.DataModule.Services.DataSource;
 using LANNOLOR.Amelia.Tools.ProfilePlotUI;
