@@ -59,11 +59,7 @@ namespace CABDevExpress.Workspaces
 
         public void Show(object smartPart)
         {
-            var info = new DockManagerSmartPartInfo { Title = string.Empty, FloatSize = new Size(640, 480) };
-            var provider = smartPart as ISmartPartInfoProvider;
-            if (provider != null)
-                info = provider.GetSmartPartInfo(typeof(DockManagerSmartPartInfo)) as DockManagerSmartPartInfo ?? info;
-
+            var info = (DockManagerSmartPartInfo)((ISmartPartInfoProvider)smartPart).GetSmartPartInfo(typeof(DockManagerSmartPartInfo));
             var control = (Control)smartPart;
             control.Dock = DockStyle.Fill;
             var window = new Form
