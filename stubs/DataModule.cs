@@ -144,7 +144,7 @@ namespace LANNOLOR.Amelia.DataModule.Services
             {
                 Field = p.Name,
                 Header = p.Name,
-                DbType = AsDbType(Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType),
+                DbType = AsDbType(table.Columns[p.Name].DataType),
                 IsDomain = Domains.GetDomainForTableColumn(table.TableName, p.Name) != null,
                 IsHiddenColumn = p.PropertyType == typeof(byte[])
             }).ToList();

@@ -149,8 +149,7 @@ namespace LANNOLOR.Chart.ProfilePlot.UI
         /// <summary>A plot starts from an empty data source, so no row of the last plot is found again.</summary>
         private void RaisePlotEvent(EventHandler handler)
         {
-            if (ProfilePlotDataSource != null)
-                ProfilePlotDataSource.NetworkData.Clear();
+            ClearChart(false);
             Raise(handler);
         }
 
