@@ -131,11 +131,13 @@ namespace LANNOLOR.Chart.ProfilePlot.UI
                 ShowTables();
         }
 
-        /// <summary>Empties the plot; clearSelection also forgets the selection.</summary>
+        /// <summary>Empties the plot; clearSelection also forgets the selection. Emptying is not a pick.</summary>
         public void ClearChart(bool clearSelection)
         {
+            _settingSelection = true;
             if (ProfilePlotDataSource != null)
                 ProfilePlotDataSource.NetworkData.Clear();
+            _settingSelection = false;
             if (clearSelection)
                 Selection = new List<KeyValuePair<Tables, IEnumerable<string>>>();
         }

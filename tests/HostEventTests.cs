@@ -43,6 +43,24 @@ namespace ProfilePlotUI.Tests
         }
 
         [Fact]
+        public void ClearingAPlotWithSeveralSelectedLinksDrawsItAgain()
+        {
+            using (var host = new Host("N1", "N10"))
+            {
+                host.Click("New plot");
+                var links = new Dictionary<string, List<string>> { { "msm_Link", new List<string> { "L1", "L4" } } };
+                host.Map.SetSelectionMuids(links);
+                host.Fire("DbViewOperationNotification", new DbViewOpEventArgs(DbViewOperation.Select, links));
+
+                host.Click("Update");
+
+                Assert.Contains("L4", host.Column("Edges", "ID"));
+                Assert.Equal(new[] { "L1", "L4" }, host.Map.GetSelectedMuids("msm_Link"));
+                Assert.Equal(new[] { "L1", "L4" }, host.Grid("Links").SelectedRows.Cast<System.Windows.Forms.DataGridViewRow>().Select(r => r.Cells["ID"].Value).OrderBy(id => id));
+            }
+        }
+
+        [Fact]
         public void ARenamedNodeOrLinkIsFollowed()
         {
             using (var host = new Host("N1", "N10"))
