@@ -876,8 +876,8 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
             var parallelEdges = new List<KeyValuePair<IEdge, int>>();
 
             EdgeInShortestPath firstEdge = null;
-            // The last edge is never the start of a run. It is only looked at as edgeNext.
-            for (int i = 0; i < path.Count - 1; i++)
+            // The last edge has no edgeNext, so a run that reaches it is closed like any other.
+            for (int i = 0; i < path.Count; i++)
             {
                 // Starts a new run at index i. Each entry stores the built edge, for its Height,
                 // and its index in the path.
@@ -888,9 +888,9 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                     parallelEdges.Add(new KeyValuePair<IEdge, int>(GetEdgeData(firstEdge), i));
                 }
 
-                EdgeInShortestPath edgeNext = path[i + 1];
+                EdgeInShortestPath edgeNext = i + 1 < path.Count ? path[i + 1] : null;
 
-                if (ProfilePlotPresenterEx.IsParallel(firstEdge, edgeNext))
+                if (edgeNext != null && ProfilePlotPresenterEx.IsParallel(firstEdge, edgeNext))
                 {
                     parallelEdges.Add(new KeyValuePair<IEdge, int>(GetEdgeData(edgeNext), i + 1));
 

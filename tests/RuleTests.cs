@@ -55,6 +55,38 @@ namespace ProfilePlotUI.Tests
         }
 
         [Fact]
+        public void ParallelLinksThatEndThePathAreGroupedInBothDirections()
+        {
+            var network = new StringBuilder("<Network>");
+            for (int i = 1; i <= 6; i++)
+                network.AppendFormat("<msm_Node><MUID>A{0}</MUID><Diameter>1</Diameter></msm_Node>", i);
+            foreach (var link in new[] { "K1 A1 A2 40 0.5", "K2 A2 A3 30 0.5", "K3 A3 A4 31 0.5", "K4 A4 A5 30 0.5", "K5b A5 A6 20 0.3", "K5a A5 A6 20 0.6" })
+                network.AppendFormat("<msm_Link><MUID>{0}</MUID><_FromNodeID>{1}</_FromNodeID><_ToNodeID>{2}</_ToNodeID><Length>{3}</Length><Diameter>{4}</Diameter></msm_Link>", link.Split(' '));
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, network + "</Network>");
+
+            using (var host = new Host(new[] { "A1", "A6" }, file))
+            {
+                host.Click("New plot");
+
+                Assert.Equal(new[] { "", "A1", "A2", "A3", "A4", "A5", "A6", "A6" }, host.Column("BaseNodes", "ID"));
+                Assert.Equal(new[] { "-0.5", "0", "40", "70", "101", "131", "151", "151.5" }, host.Column("BaseNodes", "Position"));
+                Assert.Equal(new[] { "K1", "K2", "K3", "K4", "K5a", "K5b" }, host.Column("Edges", "ID"));
+                foreach (var id in new[] { "K5a", "K5b" })
+                {
+                    var row = host.Row("Edges", id);
+                    Assert.Equal(new object[] { "A5", "A6", 131.0, 151.0 }, new[] { row["FromNodeID"], row["ToNodeID"], row["PositionStart"], row["PositionEnd"] });
+                }
+
+                host.Click("Reverse");
+
+                Assert.Equal(new[] { "", "A6", "A5", "A4", "A3", "A2", "A1", "A1" }, host.Column("BaseNodes", "ID"));
+                Assert.Equal(new[] { "-0.5", "0", "20", "50", "81", "111", "151", "151.5" }, host.Column("BaseNodes", "Position"));
+                Assert.Equal(new[] { "K5a", "K5b", "K4", "K3", "K2", "K1" }, host.Column("Edges", "ID"));
+            }
+        }
+
+        [Fact]
         public void AsTypeRefusesAnUnsupportedColumnType()
         {
             Assert.Equal(typeof(DateTime), DbType.Time.AsType());
