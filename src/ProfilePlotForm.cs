@@ -453,8 +453,9 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
             object profilePlot1 = _presenter.WorkItem.SmartParts.AddNew<ProfilePlotForm>(string.Format("{0}_{1}",
                 "ProfilePlot", System.Guid.NewGuid().ToString("N")));
             _presenter.WorkItem.Workspaces["DockManagerWorkspace"].Show(profilePlot1);
-            // Every new panel adds another SmartPartClosing handler to the shared workspace, so
-            // after three panels a closing part is passed to Remove three times.
+            // Each panel that opens new panels keeps one SmartPartClosing handler on the shared
+            // workspace, however many panels it opens.
+            _presenter.WorkItem.Workspaces["DockManagerWorkspace"].SmartPartClosing -= ProfilePlotForm_SmartPartClosing;
             _presenter.WorkItem.Workspaces["DockManagerWorkspace"].SmartPartClosing += ProfilePlotForm_SmartPartClosing;
         }
 

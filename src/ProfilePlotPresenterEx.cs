@@ -323,10 +323,10 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
             {
                 foreach (var seriesXAxisExtra in profilePlotData.SeriesXAxisExtra)
                 {
-                    // First throws when a stored extra x-axis series has no live series with the
-                    // same name, so the null check below never sees null.
+                    // FirstOrDefault lets stored extra x-axis entries with no live match be
+                    // skipped quietly.
                     var series =
-                        profilePlotAppearance.SeriesXAxisExtra.First(
+                        profilePlotAppearance.SeriesXAxisExtra.FirstOrDefault(
                             s => s.Name == seriesXAxisExtra.Name);
 
                     if (series != null)

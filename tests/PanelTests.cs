@@ -156,7 +156,10 @@ namespace ProfilePlotUI.Tests
                     appearance.SeriesAppearances.First(s => s.Name == "Node Id").Annotations.Add(new LANNOLOR.Chart.ProfilePlot.Label { ItemType = ItemType.Node, Name = "N3", Text = "Overflow", Chainage = 90 });
                     appearance.SeriesXAxisCommon.First(s => s.Name == "Chainage").Title = "Station";
                     appearance.SeriesXAxisExtra.First(s => s.Name == "msm_Node MUID").Title = "Manhole";
-                    ProfilePlotPresenter.ProfilePlotInfoData = new Dictionary<string, IProjectData> { { "ProfilePlot_1", appearance.AsProfilePlotData() } };
+                    var stored = appearance.AsProfilePlotData();
+                    // a series the chart no longer has is skipped
+                    stored.SeriesXAxisExtra.Insert(0, new LANNOLOR.Amelia.ProjectNodeData.ProfilePlotCommon.SeriesAppearance { Name = "msm_Gone MUID", Title = "Gone" });
+                    ProfilePlotPresenter.ProfilePlotInfoData = new Dictionary<string, IProjectData> { { "ProfilePlot_1", stored } };
                 }
 
                 using (var second = new Host("N1", "N10"))
