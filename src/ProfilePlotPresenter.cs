@@ -66,7 +66,7 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
         {
             get
             {
-                var seriesAppearanceColor = new List<ISeriesAppearance>();
+                var seriesAppearances = new List<ISeriesAppearance>();
 
                 IMUTable table = GetTable("msm_Node");
                 for (int i = 0; i < table.Columns.Count; i++)
@@ -92,7 +92,7 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                                 PlotType = PlotType.Step,
                                 IsVisible = false
                             };
-                        seriesAppearanceColor.Add(nodeSeries);
+                        seriesAppearances.Add(nodeSeries);
                     }
                 }
 
@@ -149,13 +149,13 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                                     edgeSeries.TableName = "Valves";
                                     break;
                             }
-                            seriesAppearanceColor.Add(edgeSeries);
+                            seriesAppearances.Add(edgeSeries);
                         }
                     }
                     
                 }
 
-                return seriesAppearanceColor;
+                return seriesAppearances;
             }
         }
 
@@ -436,7 +436,7 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
 
             // Running chainage along the profile. Each edge starts where the previous one ended,
             // so edges 12.5 and 30 long give spans 0–12.5 and 12.5–42.5.
-            double d = 0;
+            double chainage = 0;
             foreach (IEdge edge in edges)
             {
                 Node fromNode = nodes.ToList().Find(n => n.Id == edge.FromNodeId) as Node;
@@ -444,23 +444,23 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                 {
                     // A position below 1 counts as not yet set, so a node shared by two edges
                     // keeps the chainage from the first edge that reaches it. The start node of
-                    // the first edge stays at 0 because d is 0 then.
+                    // the first edge stays at 0 because chainage is 0 then.
                     if (fromNode.Position < 1)
-                        fromNode.Position = d;
+                        fromNode.Position = chainage;
                 }
-                edge.PositionStart = d;
+                edge.PositionStart = chainage;
                 // A missing length adds nothing, so that edge draws with zero width and later
                 // edges do not move along.
-                d += edge.Length;
+                chainage += edge.Length;
 
                 Node toNode = nodes.ToList().Find(n => n.Id == edge.ToNodeId) as Node;
                 if (toNode != null)
                 {
                     if (toNode.Position < 1)
-                        toNode.Position = d;
+                        toNode.Position = chainage;
                 }
 
-                edge.PositionEnd = d;
+                edge.PositionEnd = chainage;
 
                 // The edge is drawn at the mean of both node bottom levels. Levels 10.0 and 9.0
                 // give 9.5. If only one level is known, that one is used. If neither is known,
@@ -499,37 +499,37 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
             foreach (EdgeInShortestPath edge in _parallelEdges.Keys)
             {
                 // The key was left in _path, so its built IEdge can be found in edges by id.
-                var edge0 = edges.Find(e => e.Id == edge.EdgeMUID);
+                var pathEdge = edges.Find(e => e.Id == edge.EdgeMUID);
 
-                sortedParallelEdges[edge0] = new List<IEdge>();
+                sortedParallelEdges[pathEdge] = new List<IEdge>();
 
-                foreach (EdgeInShortestPath edge1 in _parallelEdges[edge])
+                foreach (EdgeInShortestPath parallelEdgeInPath in _parallelEdges[edge])
                 {
-                    var edge10 = GetEdgeData(edge1);
-                    edge10.PositionStart = edge0.PositionStart;
-                    edge10.PositionEnd = edge0.PositionEnd;
-                    edge10.Swapped = edge0.Swapped;
+                    var parallelEdge = GetEdgeData(parallelEdgeInPath);
+                    parallelEdge.PositionStart = pathEdge.PositionStart;
+                    parallelEdge.PositionEnd = pathEdge.PositionEnd;
+                    parallelEdge.Swapped = pathEdge.Swapped;
 
-                    var fromNode = nodes.ToList().Find(n => n.Id == edge0.FromNodeId) as Node;
-                    var toNode = nodes.ToList().Find(n => n.Id == edge0.ToNodeId) as Node;
+                    var fromNode = nodes.ToList().Find(n => n.Id == pathEdge.FromNodeId) as Node;
+                    var toNode = nodes.ToList().Find(n => n.Id == pathEdge.ToNodeId) as Node;
                     if (fromNode != null && toNode != null
                         && fromNode.BottomLevel != null && toNode.BottomLevel != null)
                     {
-                        edge10.PositionZ
+                        parallelEdge.PositionZ
                             =
                             ((fromNode.BottomLevel + toNode.BottomLevel)/
                              2);
                     }
                     else if (fromNode != null && fromNode.BottomLevel != null)
                     {
-                        edge10.PositionZ = fromNode.BottomLevel;
+                        parallelEdge.PositionZ = fromNode.BottomLevel;
                     }
                     else if (toNode != null && toNode.BottomLevel != null)
                     {
-                        edge10.PositionZ = toNode.BottomLevel;
+                        parallelEdge.PositionZ = toNode.BottomLevel;
                     }
 
-                    sortedParallelEdges[edge0].Add(edge10);
+                    sortedParallelEdges[pathEdge].Add(parallelEdge);
                 }
             }
 
@@ -645,12 +645,12 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                         }
                         else
                         {
-                            var innerNode1 = new Node(toNode) { BottomLevel = edge.DownstreamLevel };
-                            var innerEdge1 = new Edge(edge) { BottomLevel = edge.DownstreamLevel };
-                            profilePlotDataSource.AddNode(innerNode1, innerEdge1);
-                            Node innerNode11 = new Node(innerNode1) { BottomLevel = null };
-                            innerNode1 = innerNode11;
-                            profilePlotDataSource.AddNode(innerNode1, null);
+                            var innerNode = new Node(toNode) { BottomLevel = edge.DownstreamLevel };
+                            var innerEdge = new Edge(edge) { BottomLevel = edge.DownstreamLevel };
+                            profilePlotDataSource.AddNode(innerNode, innerEdge);
+                            Node innerNode2 = new Node(innerNode) { BottomLevel = null };
+                            innerNode = innerNode2;
+                            profilePlotDataSource.AddNode(innerNode, null);
                         }
                     }
 
@@ -1190,12 +1190,12 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
         private CrsHeights GetCrsHeights(string crsid)
         {
             IMUTable table = GetTable("ms_CRSD");
-            double IDMin = Double.MaxValue;
-            double IDMax = Double.MinValue;
-            double maxHX = Double.MaxValue;
-            double maxHXwz = 0;
-            double minHX = Double.MinValue;
+            double minWz = Double.MaxValue;
+            double maxWz = Double.MinValue;
+            double minHX = Double.MaxValue;
             double minHXwz = 0;
+            double maxHX = Double.MinValue;
+            double maxHXwz = 0;
 
             // With no points, Height is MinValue minus MaxValue. Callers get that number, not
             // zero.
@@ -1204,24 +1204,24 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                 var leveldata = table.Get(muid, true, true, -1) as ms_CRSD;
                 if (leveldata != null)
                 {
-                    IDMin = Math.Min(IDMin, leveldata.WZ ?? Double.MaxValue);
-                    IDMax = Math.Max(IDMax, leveldata.WZ ?? Double.MinValue);
+                    minWz = Math.Min(minWz, leveldata.WZ ?? Double.MaxValue);
+                    maxWz = Math.Max(maxWz, leveldata.WZ ?? Double.MinValue);
                     // Points with no HX are never chosen as the extreme, because their fallback
                     // value never beats the start value. A point with no WZ counts as level 0.
-                    if ((leveldata.HX ?? Double.MaxValue) < maxHX)
+                    if ((leveldata.HX ?? Double.MaxValue) < minHX)
                     {
-                        maxHX = leveldata.HX ?? Double.MaxValue;
-                        maxHXwz = leveldata.WZ ?? 0;
-                    }
-                    if ((leveldata.HX ?? Double.MinValue) > minHX)
-                    {
-                        minHX = leveldata.HX ?? Double.MinValue;
+                        minHX = leveldata.HX ?? Double.MaxValue;
                         minHXwz = leveldata.WZ ?? 0;
+                    }
+                    if ((leveldata.HX ?? Double.MinValue) > maxHX)
+                    {
+                        maxHX = leveldata.HX ?? Double.MinValue;
+                        maxHXwz = leveldata.WZ ?? 0;
                     }
                 }
             }
             
-            return new CrsHeights { Height = IDMax - IDMin, HeightLeft = Math.Abs(maxHXwz - IDMin), HeightRight = Math.Abs(minHXwz - IDMin) };
+            return new CrsHeights { Height = maxWz - minWz, HeightLeft = Math.Abs(minHXwz - minWz), HeightRight = Math.Abs(maxHXwz - minWz) };
         }
 
         private Edge GetPumpData(EdgeInShortestPath edgeInShortestPath)
