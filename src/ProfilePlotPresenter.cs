@@ -220,7 +220,6 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
             // One list is reused for all tables. It is cleared before each table so that columns
             // from one table do not carry into the next.
             var extraColumns = new List<KeyValuePair<string, Type>>();
-            extraColumns.Clear();
             // Nodes
             IColumnDefinitions nodeColumns = dataContainer.GetCSTable("msm_Node").Columns;
             for (int i = 0; i < nodeColumns.Count; i++)
@@ -439,7 +438,7 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
             double chainage = 0;
             foreach (IEdge edge in edges)
             {
-                Node fromNode = nodes.ToList().Find(n => n.Id == edge.FromNodeId) as Node;
+                Node fromNode = nodes.Find(n => n.Id == edge.FromNodeId) as Node;
                 if (fromNode != null)
                 {
                     // A position below 1 counts as not yet set, so a node shared by two edges
@@ -453,7 +452,7 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                 // edges do not move along.
                 chainage += edge.Length;
 
-                Node toNode = nodes.ToList().Find(n => n.Id == edge.ToNodeId) as Node;
+                Node toNode = nodes.Find(n => n.Id == edge.ToNodeId) as Node;
                 if (toNode != null)
                 {
                     if (toNode.Position < 1)
@@ -510,8 +509,8 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                     parallelEdge.PositionEnd = pathEdge.PositionEnd;
                     parallelEdge.Swapped = pathEdge.Swapped;
 
-                    var fromNode = nodes.ToList().Find(n => n.Id == pathEdge.FromNodeId) as Node;
-                    var toNode = nodes.ToList().Find(n => n.Id == pathEdge.ToNodeId) as Node;
+                    var fromNode = nodes.Find(n => n.Id == pathEdge.FromNodeId) as Node;
+                    var toNode = nodes.Find(n => n.Id == pathEdge.ToNodeId) as Node;
                     if (fromNode != null && toNode != null
                         && fromNode.BottomLevel != null && toNode.BottomLevel != null)
                     {
@@ -554,7 +553,7 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                     }
                 }
 
-                var node = nodes.ToList().Find(n => n.Id == edge.FromNodeId);
+                var node = nodes.Find(n => n.Id == edge.FromNodeId);
                 // The id is escaped because DataTable.Select takes a filter expression in which a
                 // single quote ends the string literal.
                 if ((node != null)
@@ -570,9 +569,8 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                     if (e == 0)
                     {
                         var firstNode = new Node(node) { Id = string.Empty };
-                        var previousNode = firstNode;
-                        previousNode.Position = -(previousNode.Diameter ?? 0) / 2;
-                        profilePlotDataSource.AddNode2(previousNode, e == 0, false);
+                        firstNode.Position = -(firstNode.Diameter ?? 0) / 2;
+                        profilePlotDataSource.AddNode2(firstNode, e == 0, false);
                     }
 
                     // Only for an edge not reversed. Two copies of the start node are added, one
@@ -582,15 +580,14 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                     {
                         Node innerNode = new Node(node) { BottomLevel = edge.GroundLevel };
                         profilePlotDataSource.AddNode(innerNode, null);
-                        Node innerNode2 = new Node(innerNode) { BottomLevel = null };
-                        innerNode = innerNode2;
+                        innerNode = new Node(innerNode) { BottomLevel = null };
                         profilePlotDataSource.AddNode(innerNode, null);
                     }
 
                     profilePlotDataSource.AddNode2(node, e == 0, false);
                 }
 
-                var toNode = nodes.ToList().Find(n => n.Id == edge.ToNodeId);
+                var toNode = nodes.Find(n => n.Id == edge.ToNodeId);
                 if ((toNode != null)
                     &&
                     (!baseNodesTable.Select(String.Format("ID = '{0}'", EscapeFilterValue(toNode.Id))).Any()))
@@ -617,8 +614,7 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                             var innerNode = new Node(toNode) { BottomLevel = edge.UpstreamLevel };
                             var innerEdge = new Edge(edge) { BottomLevel = edge.UpstreamLevel };
                             profilePlotDataSource.AddNode(innerNode, innerEdge);
-                            Node innerNode2 = new Node(innerNode) { BottomLevel = null };
-                            innerNode = innerNode2;
+                            innerNode = new Node(innerNode) { BottomLevel = null };
                             profilePlotDataSource.AddNode(innerNode, null);
                         }
                         else
@@ -648,8 +644,7 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                             var innerNode = new Node(toNode) { BottomLevel = edge.DownstreamLevel };
                             var innerEdge = new Edge(edge) { BottomLevel = edge.DownstreamLevel };
                             profilePlotDataSource.AddNode(innerNode, innerEdge);
-                            Node innerNode2 = new Node(innerNode) { BottomLevel = null };
-                            innerNode = innerNode2;
+                            innerNode = new Node(innerNode) { BottomLevel = null };
                             profilePlotDataSource.AddNode(innerNode, null);
                         }
                     }
@@ -1168,7 +1163,7 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                 int? crsType = GetCrsType(edgeData.CrsID);
                 if (crsType != null)
                 {
-                    switch ((int) crsType)
+                    switch (crsType)
                     {
                         case 2:
                         case 5:
