@@ -128,14 +128,14 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
             // series x axis extra
             foreach (var series in profilePlotAppearance.SeriesXAxisExtra)
             {
-                var serieDataData = new SeriesAppearance
+                var seriesData = new SeriesAppearance
                 {
                     Name = series.Name,
                     Title = series.Title,
                     IsExtraXAxis = series.IsExtraXAxis
                 };
 
-                profilePlotData.SeriesXAxisExtra.Add(serieDataData);
+                profilePlotData.SeriesXAxisExtra.Add(seriesData);
             }
 
             // Every label is stored whatever its item type, though only Node and Edge labels are
@@ -254,7 +254,6 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                     g.ShowMarker = series.ShowMarker;
                     g.MarkerSize = series.MarkerSize;
                     g.MarkerColor = series.MarkerColor;
-                    g.MarkerColor = series.MarkerColor;
                     g.MarkerStyle = (PointStyle)Enum.Parse(typeof(PointStyle), series.MarkerStyle);
                 }
             }
@@ -370,13 +369,6 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                 return true;
             }
 
-            // With the equality comparisons this condition is the same test as the one above, so
-            // it never returns true where the previous check did not.
-            if (edge1.DownstreamNodeMUID == edge2.UpstreamNodeMUID && edge1.UpstreamNodeMUID == edge2.DownstreamNodeMUID)
-            {
-                return true;
-            }
-
             return false;
         }
 
@@ -406,7 +398,6 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                 series.DashStyle = source.DashStyle;
                 series.ShowMarker = source.ShowMarker;
                 series.MarkerSize = source.MarkerSize;
-                series.MarkerColor = source.MarkerColor;
                 series.MarkerColor = source.MarkerColor;
                 series.MarkerStyle = (PointStyle)Enum.Parse(typeof(PointStyle), source.MarkerStyle);
             }
