@@ -260,22 +260,22 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                 List<string> valveMuids = mapViewAccessor.GetSelectedMuids("msm_Valve");
 
                 //here is an indication that an element is selected in the view.
-                foreach (var tableName in e.TableMuids)
+                foreach (var tableMuids in e.TableMuids)
                 {
-                    if (tableName.Key == "msm_Node")
-                        nodeMuids = tableName.Value;
-                    if (tableName.Key == "msm_Link")
-                        linkMuids = tableName.Value;
-                    if (tableName.Key == "msm_Pump")
-                        pumpMuids = tableName.Value;
-                    if (tableName.Key == "msm_Orifice")
-                        orificeMuids = tableName.Value;
-                    if (tableName.Key == "msm_Weir")
-                        weirMuids = tableName.Value;
-                    if (tableName.Key == "msm_CurbInlet")
-                        curbInletMuids = tableName.Value;
-                    if (tableName.Key == "msm_Valve")
-                        valveMuids = tableName.Value;
+                    if (tableMuids.Key == "msm_Node")
+                        nodeMuids = tableMuids.Value;
+                    if (tableMuids.Key == "msm_Link")
+                        linkMuids = tableMuids.Value;
+                    if (tableMuids.Key == "msm_Pump")
+                        pumpMuids = tableMuids.Value;
+                    if (tableMuids.Key == "msm_Orifice")
+                        orificeMuids = tableMuids.Value;
+                    if (tableMuids.Key == "msm_Weir")
+                        weirMuids = tableMuids.Value;
+                    if (tableMuids.Key == "msm_CurbInlet")
+                        curbInletMuids = tableMuids.Value;
+                    if (tableMuids.Key == "msm_Valve")
+                        valveMuids = tableMuids.Value;
                 }
                 // Order and keys must match the Tables values the control expects, and each name
                 // must equal the name of its plotted series.
@@ -374,8 +374,8 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                     // Works on a copy so items can be removed from ResultFiles while looping.
                     // Every entry with the same path is removed, duplicates included.
                     List<TsFileProperties> list = ResultFiles.ToList();
-                    List<TsFileProperties> filterdList = list.FindAll(f => f.FilePath == e.TsFile.FilePath);
-                    foreach (TsFileProperties t in filterdList)
+                    List<TsFileProperties> filteredList = list.FindAll(f => f.FilePath == e.TsFile.FilePath);
+                    foreach (TsFileProperties t in filteredList)
                     {
                         ResultFiles.Remove(t);
                     }
@@ -450,9 +450,9 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
             // Each new panel gets a unique smart part id from a GUID in "N" form (32 hex digits,
             // no dashes), e.g. "ProfilePlot_3f2a...". The new form gets its own presenter through
             // the same injection.
-            object profilePlot1 = _presenter.WorkItem.SmartParts.AddNew<ProfilePlotForm>(string.Format("{0}_{1}",
+            object profilePlot = _presenter.WorkItem.SmartParts.AddNew<ProfilePlotForm>(string.Format("{0}_{1}",
                 "ProfilePlot", System.Guid.NewGuid().ToString("N")));
-            _presenter.WorkItem.Workspaces["DockManagerWorkspace"].Show(profilePlot1);
+            _presenter.WorkItem.Workspaces["DockManagerWorkspace"].Show(profilePlot);
             // Each panel that opens new panels keeps one SmartPartClosing handler on the shared
             // workspace, however many panels it opens.
             _presenter.WorkItem.Workspaces["DockManagerWorkspace"].SmartPartClosing -= ProfilePlotForm_SmartPartClosing;
@@ -550,11 +550,11 @@ namespace LANNOLOR.Amelia.Tools.ProfilePlotUI
                 ProfilePlotDataSource = new ProfilePlotDataSource();
             }
             // The presenter's data series are given as the extra x-axis series only when none are
-            // set, so series the user already has are kept. The cast goes through object, so it
-            // throws InvalidCastException if DataSeries is not actually a List<ISeriesAppearance>.
+            // set, so series the user already has are kept. The cast throws InvalidCastException if
+            // DataSeries is not actually a List<ISeriesAppearance>.
             if (ProfilePlotAppearance.SeriesXAxisExtra == null || ProfilePlotAppearance.SeriesXAxisExtra.Count < 1)
             {
-                ProfilePlotAppearance.SeriesXAxisExtra = (List<ISeriesAppearance>)(object)_presenter.DataSeries;
+                ProfilePlotAppearance.SeriesXAxisExtra = (List<ISeriesAppearance>)_presenter.DataSeries;
             }
         }
 
